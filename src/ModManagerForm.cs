@@ -854,9 +854,9 @@ namespace ModManager
             foreach (ModFile mf in lb_mods.CheckedItems)
                 coveredFiles.Add(mf.Name);
             
-            // The file is rewritten only when something is checked, so a refresh on an empty or
-            // fully unchecked list keeps the previous selection instead of clearing it.
-            if (coveredFiles.Count > 0)
+            // The file is rewritten only when the list has items, so the first refresh over the
+            // still-empty list keeps the previous selection instead of clearing it.
+            if (lb_mods.Items.Count > 0)
                 File.WriteAllLines(Application.StartupPath + "/ActiveMods.txt", coveredFiles.ToArray());
 
             // refresh
@@ -893,7 +893,7 @@ namespace ModManager
                         {
                             if (tb.Length > 0)
                             {
-                                lb_mods.Items.Add(new ModFile(fname, ModName, Author, tb.ToString()), ActivatedMods.Contains(ModName));
+                                lb_mods.Items.Add(new ModFile(fname, ModName, Author, tb.ToString()), ActivatedMods.Contains(ModName ?? fname));
                                 tb = new StringBuilder();
                             }
                             // Offsets 7 and 10 are the lengths of "###MOD:" and "###AUTHOR:"; the
@@ -912,7 +912,7 @@ namespace ModManager
                 }
                 // The last section of every file is always added, even when its text is empty, so
                 // a file with no lines still shows up once under its file name.
-                lb_mods.Items.Add(new ModFile(fname, ModName, Author, tb.ToString()), ActivatedMods.Contains(ModName));
+                lb_mods.Items.Add(new ModFile(fname, ModName, Author, tb.ToString()), ActivatedMods.Contains(ModName ?? fname));
             }
         }
 
@@ -993,7 +993,7 @@ namespace ModManager
         void LoadINI(CoalescedINI ini)
         {
             cini = ini;
-            smartentries.Clear();
+            smartentries = new List<INIEntry>();
             ini.GetAllINIEntries(smartentries);
             ChangedFilterSmartPath(null, null);
             State("Ini successfully loaded. " + smartentries.Count + " SmartEdit entries resolved...");
@@ -1028,8 +1028,8 @@ namespace ModManager
 
         void ClickEntryApplyChanges(object sender, EventArgs e)
         {
-            // DGSelectedRow indexes the current filtered list; after a filter change the same
-            // index can point at a different entry.
+            // DGSelectedRow indexes the current filtered list and is reset to -1 whenever that list
+            // is rebuilt.
             if (DGSelectedRow < 0 || DGSelectedRow >= filteredentries.Count)return;         
             // Writes into the shared entry object, so the change is visible in every list holding
             // it and in the loaded ini.
@@ -1040,6 +1040,7 @@ namespace ModManager
         void ChangedFilterSmartPath(object sender, EventArgs e)
         {
             filteredentries = new List<INIEntry>();
+            DGSelectedRow = -1;
             // With an empty filter the view shares the full entry list itself rather than a copy.
             if (tb_identfilter.Text.Length == 0)
                 filteredentries = smartentries;
@@ -1060,6 +1061,7 @@ namespace ModManager
         void ChangedFilterData(object sender, EventArgs e)
         {
             filteredentries = new List<INIEntry>();
+            DGSelectedRow = -1;
             if (tb_contentfilter.Text.Length == 0)
                 filteredentries = smartentries;
             else
