@@ -152,12 +152,15 @@ namespace ModManager
         
         /// <summary>
         /// Writes one "Name=value" line per value, so a key with several values is repeated.
-        /// Comment entries are written by name only.
+        /// A comment entry is written as its name on one line.
         /// </summary>
         public void Serialize(StringBuilder b)
         {
-            foreach (string v in Values)
-                b.AppendFormat(CultureInfo.InvariantCulture, IsComment() ? "{0}\n" : "{0}={1}\n", Name, v);
+            if (IsComment())
+                b.AppendFormat(CultureInfo.InvariantCulture, "{0}\n", Name);
+            else
+                foreach (string v in Values)
+                    b.AppendFormat(CultureInfo.InvariantCulture, "{0}={1}\n", Name, v);
         }
 
         public bool IsComment()

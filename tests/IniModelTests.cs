@@ -88,6 +88,9 @@ namespace ModManager.Tests
             Assert.True(s["; a note"].IsComment());
             Assert.Equal(new[] { "Key", "; a note", "Flag" }, s.Entries.Select(e => e.Name));
             Assert.All(s.Entries.Skip(1), e => Assert.Empty(e.Values));
+            StringBuilder b = new StringBuilder();
+            s.Serialize(b);
+            Assert.Equal("[S]\nKey=3\n; a note\n", b.ToString());
         }
 
         [Fact]
