@@ -924,9 +924,12 @@ namespace ModManager
         {
             int index = lb_mods.SelectedIndex;
             if (index < 0 || index == lb_mods.Items.Count - 1) return;
+            bool c0 = lb_mods.GetItemChecked(index), c1 = lb_mods.GetItemChecked(index + 1);
             Object o1 = lb_mods.Items[index + 1];
             lb_mods.Items[index + 1] = lb_mods.Items[index];
             lb_mods.Items[index] = o1;
+            lb_mods.SetItemChecked(index + 1, c0);
+            lb_mods.SetItemChecked(index, c1);
             lb_mods.SelectedIndex = index + 1;
         }
         /// <summary>
@@ -937,9 +940,12 @@ namespace ModManager
         {
             int index = lb_mods.SelectedIndex;
             if (index <= 0) return;
+            bool c0 = lb_mods.GetItemChecked(index), c1 = lb_mods.GetItemChecked(index - 1);
             Object o1 = lb_mods.Items[index - 1];
             lb_mods.Items[index - 1] = lb_mods.Items[index];
             lb_mods.Items[index] = o1;
+            lb_mods.SetItemChecked(index - 1, c0);
+            lb_mods.SetItemChecked(index, c1);
             lb_mods.SelectedIndex = index - 1;
         }
 

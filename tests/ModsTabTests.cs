@@ -63,11 +63,13 @@ namespace ModManager.Tests
         {
             WriteMod("keys.me2mod", Keys);
             Start();
-            Mods.SetItemChecked(0, true);
             Mods.SetItemChecked(1, true);
             Mods.SelectedIndex = 1;
             Click("toolStripMenuItem1");
             Assert.Equal(new[] { "keys.F2", "keys.F1" }, ModNames);
+            // The check moves with its mod.
+            Assert.Equal(new[] { 0 }, Mods.CheckedIndices.Cast<int>());
+            Mods.SetItemChecked(1, true);
             Call("ApplyAndSave", Game + "/up.ini", false);
             Assert.Equal(new[] { "F2", "F1" }, Read(Game + "/up.ini").GetEntry("BioInput.ini/Engine.Console/ConsoleKey").Values);
 
