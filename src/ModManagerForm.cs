@@ -988,6 +988,7 @@ namespace ModManager
                 BinaryReader br = new BinaryReader(fs);
                 cini = new CoalescedINI();
                 cini.Deserialize(br);
+                br.Close();
                 LoadINI(cini);
             }
         }

@@ -69,6 +69,36 @@ namespace ModManager.Tests
             ((ToolStripItem)typeof(ModManagerForm).GetField(item, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form)).PerformClick();
         }
 
+        /// <summary>
+        /// Clicks the item and answers each dialog it opens: a file dialog is given the file and
+        /// its Open or Save button, or is cancelled when file is null; a message box is closed.
+        /// Returns the file name that the last file dialog proposed.
+        /// </summary>
+        protected string ClickAnswering(string item, string file)
+        {
+            string proposed = null;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList())
+                {
+                    ComboBox name = dialog.Controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                    if (name != null && file != null)
+                    {
+                        proposed = name.Text;
+                        name.Text = file;
+                        dialog.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+                    }
+                    else
+                        dialog.DialogResult = DialogResult.Cancel;
+                }
+            };
+            timer.Start();
+            try { Click(item); }
+            finally { timer.Stop(); }
+            return proposed;
+        }
+
         protected void ClickRow(int row)
         {
             typeof(DataGridView).GetMethod("OnCellClick", BindingFlags.NonPublic | BindingFlags.Instance)

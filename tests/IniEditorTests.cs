@@ -51,11 +51,17 @@ namespace ModManager.Tests
             Start();
             CoalescedINI other = new CoalescedINI();
             other[1, "Other.ini"]["Section"]["Key"].Add("1");
-            using (BinaryWriter w = new BinaryWriter(File.Create(Startup + "/original.ini")))
+            using (BinaryWriter w = new BinaryWriter(File.Create(Game + "/other.ini")))
                 other.Serialize(w);
-            Click("originalIniToolStripMenuItem");
+            ClickAnswering("otherIniToolStripMenuItem", Game + "/other.ini");
             Assert.Equal("1 entries", Shown);
             Assert.Equal(1, Control<DataGridView>("dataGridView1").Rows.Count);
+            // The file is let go once it is read.
+            File.Open(Game + "/other.ini", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+
+            Click("originalIniToolStripMenuItem");
+            Assert.Equal("7 entries", Shown);
+            Assert.Equal(7, Control<DataGridView>("dataGridView1").Rows.Count);
         }
 
         [Fact]
