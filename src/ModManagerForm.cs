@@ -42,8 +42,9 @@ namespace ModManager
         }
         /// <summary>
         /// Lookup order is saved setting, then the registry key, then a folder picker; any valid
-        /// path found is saved to settings. Returns null when the user picks nothing valid, and
-        /// callers then build paths like "\BioGame\..." from an empty prefix.
+        /// path found is saved to settings. Returns null when the user picks nothing valid; 1 Click
+        /// then stops, Save proposes no file, and the other file dialogs start from paths like
+        /// "\BioGame\..." instead.
         /// </summary>
         public string GetME2Path
         {
@@ -1009,7 +1010,9 @@ namespace ModManager
         void ClickINISave(object sender, EventArgs e)
         {
             SaveFileDialog ofd = new SaveFileDialog();
-            ofd.FileName = GetME2Path + "\\BioGame\\Config\\PC\\Cooked\\Coalesced.ini";
+            string me2path = GetME2Path;
+            if (me2path != null)
+                ofd.FileName = me2path + "\\BioGame\\Config\\PC\\Cooked\\Coalesced.ini";
             ofd.AddExtension = true;
             ofd.DefaultExt = "ini";
             // The save dialog is built before this check, but with no ini loaded it is never
@@ -1148,11 +1151,13 @@ namespace ModManager
 
         /// <summary>
         /// Saves straight over the game's Coalesced.ini, keeping the previous file as a timestamped
-        /// backup, then starts the game.
+        /// backup, then starts the game. Does nothing when no game folder is found.
         /// </summary>
         private void autoApplyAndLaunchToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            ApplyAndSave(GetME2Path + "\\BioGame\\Config\\PC\\Cooked\\Coalesced.ini",false);
+            string me2path = GetME2Path;
+            if (me2path == null) return;
+            ApplyAndSave(me2path + "\\BioGame\\Config\\PC\\Cooked\\Coalesced.ini",false);
             LaunchME2();
         }
 

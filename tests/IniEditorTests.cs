@@ -73,10 +73,11 @@ namespace ModManager.Tests
             Control<RichTextBox>("rtb_values").Text = "90";
             Click("applyChangesToolStripMenuItem");
 
-            // What Save writes after its dialog.
-            using (BinaryWriter w = new BinaryWriter(File.Create(Game + "/saved.ini")))
-                LoadedIni.Serialize(w);
+            ClickAnswering("currentINIToolStripMenuItem", Game + "/saved.ini");
             Assert.Equal(new[] { "90" }, Read(Game + "/saved.ini").GetEntry(FrameRate).Values);
+            // With no game folder picked, Save proposes no file of its own.
+            Properties.Settings.Default.PathME2 = "";
+            Assert.Equal("", ClickAnswering("currentINIToolStripMenuItem", Game + "/saved2.ini"));
 
             // What Create mod writes after its dialog, applied onto a fresh original.
             string mod = CoalescedINI.GetDifferenceINI(LoadedIni, Form.LoadOriginal).ToReadableTXT();

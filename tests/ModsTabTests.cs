@@ -96,5 +96,16 @@ namespace ModManager.Tests
                 Thread.Sleep(100);
             Assert.True(File.Exists(log));
         }
+
+        [Fact]
+        public void OneClickWithNoValidGameFolderPickedSavesNothing()
+        {
+            WriteMod("keys.me2mod", Keys);
+            Start();
+            Mods.SetItemChecked(0, true);
+            Properties.Settings.Default.PathME2 = "";
+            ClickAnswering("autoApplyAndLaunchToolStripMenuItem", null);
+            Assert.False(File.Exists(Startup + "/ActiveMods.txt"));
+        }
     }
 }
