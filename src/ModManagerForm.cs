@@ -332,7 +332,7 @@ namespace ModManager
         	this.toolStripMenuItem1.Name = "toolStripMenuItem1";
         	this.toolStripMenuItem1.Size = new System.Drawing.Size(67, 20);
         	this.toolStripMenuItem1.Text = "Move Up";
-        	this.toolStripMenuItem1.Click += new System.EventHandler(this.ClickMoveDown);
+        	this.toolStripMenuItem1.Click += new System.EventHandler(this.ClickMoveUp);
         	//
         	// moveDownToolStripMenuItem
         	//
@@ -341,7 +341,7 @@ namespace ModManager
         	this.moveDownToolStripMenuItem.Name = "moveDownToolStripMenuItem";
         	this.moveDownToolStripMenuItem.Size = new System.Drawing.Size(83, 20);
         	this.moveDownToolStripMenuItem.Text = "Move Down";
-        	this.moveDownToolStripMenuItem.Click += new System.EventHandler(this.ClickMoveUp);
+        	this.moveDownToolStripMenuItem.Click += new System.EventHandler(this.ClickMoveDown);
         	//
         	// rtb_modcontent
         	//
@@ -918,10 +918,10 @@ namespace ModManager
         }
 
         /// <summary>
-        /// Wired to the "Move Down" item: swaps the selection with the next entry and keeps it
-        /// selected. Does nothing at the last row or with no selection.
+        /// Swaps the selection with the next entry and keeps it selected. Does nothing at the last
+        /// row or with no selection.
         /// </summary>
-        void ClickMoveUp(object sender, EventArgs e)
+        void ClickMoveDown(object sender, EventArgs e)
         {
             int index = lb_mods.SelectedIndex;
             if (index < 0 || index == lb_mods.Items.Count - 1) return;
@@ -934,10 +934,10 @@ namespace ModManager
             lb_mods.SelectedIndex = index + 1;
         }
         /// <summary>
-        /// Wired to the "Move Up" item: swaps the selection with the previous entry. Does nothing
-        /// at the first row or with no selection.
+        /// Swaps the selection with the previous entry. Does nothing at the first row or with no
+        /// selection.
         /// </summary>
-        void ClickMoveDown(object sender, EventArgs e)
+        void ClickMoveUp(object sender, EventArgs e)
         {
             int index = lb_mods.SelectedIndex;
             if (index <= 0) return;
