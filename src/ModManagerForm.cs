@@ -99,7 +99,7 @@ namespace ModManager
         private TabPage tabAdv;
         private MenuStrip menuStrip1;
         private MenuStrip menuStrip4;
-        private ToolStripMenuItem toolStripMenuItem1;
+        private ToolStripMenuItem moveUpToolStripMenuItem;
         private ToolStripMenuItem moveDownToolStripMenuItem;
         private MenuStrip menuStrip3;
         private ToolStripMenuItem refreshListToolStripMenuItem;
@@ -120,7 +120,7 @@ namespace ModManager
         private Label label4;
         private PictureBox pictureBox1;
         private ToolStripMenuItem loadToolStripMenuItem1;
-        private ToolStripMenuItem applyModToolStripMenuItem;
+        private ToolStripMenuItem createModToolStripMenuItem;
         private ToolStripMenuItem fromCurrentChangesToolStripMenuItem;
         private ToolStripMenuItem fromIniToolStripMenuItem;
         private Label stats;
@@ -133,7 +133,7 @@ namespace ModManager
         private ToolStripMenuItem launchME2ToolStripMenuItem1;
         private ToolStripMenuItem applyAndSaveAsToolStripMenuItem;
         private MenuStrip menuStrip6;
-        private ToolStripMenuItem toolStripMenuItem3;
+        private ToolStripMenuItem saveAsNewModToolStripMenuItem;
         #endregion designer vars
         CoalescedINI cini;
         private int DGSelectedRow;
@@ -171,11 +171,11 @@ namespace ModManager
         	this.applyAndSaveAsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
         	this.launchME2ToolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
         	this.menuStrip4 = new System.Windows.Forms.MenuStrip();
-        	this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
+        	this.moveUpToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
         	this.moveDownToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
         	this.rtb_modcontent = new System.Windows.Forms.RichTextBox();
         	this.menuStrip6 = new System.Windows.Forms.MenuStrip();
-        	this.toolStripMenuItem3 = new System.Windows.Forms.ToolStripMenuItem();
+        	this.saveAsNewModToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
         	this.lbl_modcurrent = new System.Windows.Forms.Label();
         	this.menuStrip2 = new System.Windows.Forms.MenuStrip();
         	this.saveAsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -200,7 +200,7 @@ namespace ModManager
         	this.originalIniToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
         	this.otherIniToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
         	this.currentINIToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-        	this.applyModToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+        	this.createModToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
         	this.fromCurrentChangesToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
         	this.fromIniToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
         	this.pictureBox1 = new System.Windows.Forms.PictureBox();
@@ -318,7 +318,7 @@ namespace ModManager
         	//
         	this.menuStrip4.BackColor = System.Drawing.Color.LightSteelBlue;
         	this.menuStrip4.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-        			this.toolStripMenuItem1,
+        			this.moveUpToolStripMenuItem,
         			this.moveDownToolStripMenuItem});
         	this.menuStrip4.Location = new System.Drawing.Point(0, 0);
         	this.menuStrip4.Name = "menuStrip4";
@@ -326,13 +326,13 @@ namespace ModManager
         	this.menuStrip4.TabIndex = 2;
         	this.menuStrip4.Text = "menuStrip4";
         	//
-        	// toolStripMenuItem1
+        	// moveUpToolStripMenuItem
         	//
-        	this.toolStripMenuItem1.BackColor = System.Drawing.Color.AliceBlue;
-        	this.toolStripMenuItem1.Name = "toolStripMenuItem1";
-        	this.toolStripMenuItem1.Size = new System.Drawing.Size(67, 20);
-        	this.toolStripMenuItem1.Text = "Move Up";
-        	this.toolStripMenuItem1.Click += new System.EventHandler(this.ClickMoveUp);
+        	this.moveUpToolStripMenuItem.BackColor = System.Drawing.Color.AliceBlue;
+        	this.moveUpToolStripMenuItem.Name = "moveUpToolStripMenuItem";
+        	this.moveUpToolStripMenuItem.Size = new System.Drawing.Size(67, 20);
+        	this.moveUpToolStripMenuItem.Text = "Move Up";
+        	this.moveUpToolStripMenuItem.Click += new System.EventHandler(this.ClickMoveUp);
         	//
         	// moveDownToolStripMenuItem
         	//
@@ -360,21 +360,21 @@ namespace ModManager
         	this.menuStrip6.BackColor = System.Drawing.Color.LightSteelBlue;
         	this.menuStrip6.Dock = System.Windows.Forms.DockStyle.Bottom;
         	this.menuStrip6.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-        			this.toolStripMenuItem3});
+        			this.saveAsNewModToolStripMenuItem});
         	this.menuStrip6.Location = new System.Drawing.Point(0, 501);
         	this.menuStrip6.Name = "menuStrip6";
         	this.menuStrip6.Size = new System.Drawing.Size(378, 24);
         	this.menuStrip6.TabIndex = 4;
         	this.menuStrip6.Text = "menuStrip6";
         	//
-        	// toolStripMenuItem3
+        	// saveAsNewModToolStripMenuItem
         	//
-        	this.toolStripMenuItem3.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
-        	this.toolStripMenuItem3.BackColor = System.Drawing.Color.AliceBlue;
-        	this.toolStripMenuItem3.Name = "toolStripMenuItem3";
-        	this.toolStripMenuItem3.Size = new System.Drawing.Size(190, 20);
-        	this.toolStripMenuItem3.Text = "Save as new mod and refresh list";
-        	this.toolStripMenuItem3.Click += new System.EventHandler(this.toolStripMenuItem3_Click);
+        	this.saveAsNewModToolStripMenuItem.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
+        	this.saveAsNewModToolStripMenuItem.BackColor = System.Drawing.Color.AliceBlue;
+        	this.saveAsNewModToolStripMenuItem.Name = "saveAsNewModToolStripMenuItem";
+        	this.saveAsNewModToolStripMenuItem.Size = new System.Drawing.Size(190, 20);
+        	this.saveAsNewModToolStripMenuItem.Text = "Save as new mod and refresh list";
+        	this.saveAsNewModToolStripMenuItem.Click += new System.EventHandler(this.saveAsNewModToolStripMenuItem_Click);
         	//
         	// lbl_modcurrent
         	//
@@ -485,7 +485,7 @@ namespace ModManager
         	this.dataGridView1.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.CellSelect;
         	this.dataGridView1.Size = new System.Drawing.Size(689, 308);
         	this.dataGridView1.TabIndex = 3;
-        	this.dataGridView1.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellContentClick);
+        	this.dataGridView1.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellClick);
         	//
         	// lbl_filteredentries
         	//
@@ -619,7 +619,7 @@ namespace ModManager
         	this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
         			this.loadToolStripMenuItem1,
         			this.currentINIToolStripMenuItem,
-        			this.applyModToolStripMenuItem});
+        			this.createModToolStripMenuItem});
         	this.menuStrip1.Location = new System.Drawing.Point(3, 3);
         	this.menuStrip1.Name = "menuStrip1";
         	this.menuStrip1.Size = new System.Drawing.Size(691, 24);
@@ -656,14 +656,14 @@ namespace ModManager
         	this.currentINIToolStripMenuItem.Text = "Save";
         	this.currentINIToolStripMenuItem.Click += new System.EventHandler(this.ClickINISave);
         	//
-        	// applyModToolStripMenuItem
+        	// createModToolStripMenuItem
         	//
-        	this.applyModToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+        	this.createModToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
         			this.fromCurrentChangesToolStripMenuItem,
         			this.fromIniToolStripMenuItem});
-        	this.applyModToolStripMenuItem.Name = "applyModToolStripMenuItem";
-        	this.applyModToolStripMenuItem.Size = new System.Drawing.Size(81, 20);
-        	this.applyModToolStripMenuItem.Text = "Create mod";
+        	this.createModToolStripMenuItem.Name = "createModToolStripMenuItem";
+        	this.createModToolStripMenuItem.Size = new System.Drawing.Size(81, 20);
+        	this.createModToolStripMenuItem.Text = "Create mod";
         	//
         	// fromCurrentChangesToolStripMenuItem
         	//
@@ -1161,7 +1161,7 @@ namespace ModManager
             LaunchME2();
         }
 
-        private void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
+        private void dataGridView1_CellClick(object sender, DataGridViewCellEventArgs e)
         {
             if (e.RowIndex < 0 || e.RowIndex >= filteredentries.Count) return;
             INIEntry n = filteredentries[DGSelectedRow = e.RowIndex];
@@ -1170,7 +1170,7 @@ namespace ModManager
             rtb_values.BackColor = Color.LightGreen;
         }
 
-        private void toolStripMenuItem3_Click(object sender, EventArgs e)
+        private void saveAsNewModToolStripMenuItem_Click(object sender, EventArgs e)
         {
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.InitialDirectory = Application.StartupPath;

@@ -65,7 +65,7 @@ namespace ModManager.Tests
             Start();
             Mods.SetItemChecked(1, true);
             Mods.SelectedIndex = 1;
-            Click("toolStripMenuItem1");
+            Click("moveUpToolStripMenuItem");
             Assert.Equal(new[] { "keys.F2", "keys.F1" }, ModNames);
             // The check moves with its mod.
             Assert.Equal(new[] { 0 }, Mods.CheckedIndices.Cast<int>());
