@@ -793,11 +793,11 @@ namespace ModManager
 
         void ClickModsApplyAndSave(object sender, EventArgs e)
         {
-            SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-            saveFileDialog1.InitialDirectory = GetME2Path + "\\BioGame\\Config\\PC\\Cooked";
-            if (!(saveFileDialog1.ShowDialog() == DialogResult.OK))
+            SaveFileDialog sfd = new SaveFileDialog();
+            sfd.InitialDirectory = GetME2Path + "\\BioGame\\Config\\PC\\Cooked";
+            if (!(sfd.ShowDialog() == DialogResult.OK))
                 return;
-            string path = saveFileDialog1.FileName;
+            string path = sfd.FileName;
             ApplyAndSave(path,false);
         }
 
@@ -1009,18 +1009,18 @@ namespace ModManager
 
         void ClickINISave(object sender, EventArgs e)
         {
-            SaveFileDialog ofd = new SaveFileDialog();
+            SaveFileDialog sfd = new SaveFileDialog();
             string me2path = GetME2Path;
             if (me2path != null)
-                ofd.FileName = me2path + "\\BioGame\\Config\\PC\\Cooked\\Coalesced.ini";
-            ofd.AddExtension = true;
-            ofd.DefaultExt = "ini";
+                sfd.FileName = me2path + "\\BioGame\\Config\\PC\\Cooked\\Coalesced.ini";
+            sfd.AddExtension = true;
+            sfd.DefaultExt = "ini";
             // The save dialog is built before this check, but with no ini loaded it is never
             // shown.
             if (cini == null) return;
-            if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                BinaryWriter bw = new BinaryWriter(File.Open(ofd.FileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
+                BinaryWriter bw = new BinaryWriter(File.Open(sfd.FileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
                 cini.Serialize(bw);
                 bw.Close();
             }
