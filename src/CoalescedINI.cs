@@ -83,7 +83,7 @@ namespace ModManager
 
             // Normally '-' entries remove values and '+' entries add them. Revert swaps the roles,
             // undoing a mod made by GetDifferenceINI. Entries with no prefix are ignored.
-            string search = (revert == true) ? "+-" : "-+";
+            string search = revert ? "+-" : "-+";
             foreach (INI i in mod.inis)
                 foreach (INISubSection s in i.Sections)
                     ApplyMod(this[i.ID, i.Path][s.Name], s, search, changes);
@@ -107,7 +107,7 @@ namespace ModManager
                     if (e.Name[0] == mode[1])
                     {
                         //Addition 
-                        List<string> entryValues = section[(e.Name[0] == mode[1] ? e.Name.Substring(1) : e.Name)].Values;
+                        List<string> entryValues = section[e.Name.Substring(1)].Values;
 
                         foreach (string v in e.Values)
                             if (!entryValues.Contains(v))

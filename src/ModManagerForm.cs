@@ -57,7 +57,7 @@ namespace ModManager
                     me2path = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\BioWare\Mass Effect 2", @"Path", null);
                     if (IsValidGameDirectory(me2path))
                     {
-                        MessageBox.Show("Mass Effect 2 path '" + (me2path) + "' successfully found in registry, saving...");
+                        MessageBox.Show("Mass Effect 2 path '" + me2path + "' successfully found in registry, saving...");
                         Properties.Settings.Default.PathME2 = me2path;
                         Properties.Settings.Default.Save();
                         return me2path;
@@ -68,7 +68,7 @@ namespace ModManager
                         FolderBrowserDialog ofd = new FolderBrowserDialog();
                         if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK && IsValidGameDirectory(ofd.SelectedPath))
                         {
-                            MessageBox.Show((ofd.SelectedPath) + " is a valid Mass Effect 2 path, saving...");
+                            MessageBox.Show(ofd.SelectedPath + " is a valid Mass Effect 2 path, saving...");
                             Properties.Settings.Default.PathME2 = ofd.SelectedPath;
                             Properties.Settings.Default.Save();
                             return ofd.SelectedPath;
@@ -795,10 +795,9 @@ namespace ModManager
         {
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.InitialDirectory = GetME2Path + "\\BioGame\\Config\\PC\\Cooked";
-            if (!(sfd.ShowDialog() == DialogResult.OK))
+            if (sfd.ShowDialog() != DialogResult.OK)
                 return;
-            string path = sfd.FileName;
-            ApplyAndSave(path,false);
+            ApplyAndSave(sfd.FileName,false);
         }
 
         void ApplyAndSave(string filename,bool showMsgBox)
