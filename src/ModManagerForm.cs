@@ -65,13 +65,13 @@ namespace ModManager
                     else
                     {
                         MessageBox.Show("Invalid Mass Effect 2 path: '" + (me2path == null ? "" : me2path) + "'.\n Select the correct 'mass effect 2' folder containing the MassEffect2 Launcher and the BIOGame subfolder now...");
-                        FolderBrowserDialog ofd = new FolderBrowserDialog();
-                        if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK && IsValidGameDirectory(ofd.SelectedPath))
+                        FolderBrowserDialog fbd = new FolderBrowserDialog();
+                        if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK && IsValidGameDirectory(fbd.SelectedPath))
                         {
-                            MessageBox.Show(ofd.SelectedPath + " is a valid Mass Effect 2 path, saving...");
-                            Properties.Settings.Default.PathME2 = ofd.SelectedPath;
+                            MessageBox.Show(fbd.SelectedPath + " is a valid Mass Effect 2 path, saving...");
+                            Properties.Settings.Default.PathME2 = fbd.SelectedPath;
                             Properties.Settings.Default.Save();
-                            return ofd.SelectedPath;
+                            return fbd.SelectedPath;
                         }
                         else
                         {
